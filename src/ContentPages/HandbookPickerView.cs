@@ -41,8 +41,6 @@ namespace SolriLia.Apps.ContentPages
         {
             _handbooks = HandbooksService.GetHandbooks();
             _picker.ItemsSource = _handbooks.Select(h => h.Name ?? h.Id).Concat(new[] { Texts.PlusAddMore }).ToList();
-            // Cleared so that choosing the same entry as last time is a change too.
-            _picker.SelectedIndex = -1;
             _picker.Focus();
         }
     }

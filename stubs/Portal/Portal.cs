@@ -15,24 +15,23 @@ namespace SolriLia.Portal
 {
     public class HandbookPortal : IDisposable
     {
-        public record Handbook(string Id, string Name, string UserName, string Password);
+        record Handbook(string Id, string Name, string UserName, string Password);
 
         const string ServerError = "An unhandled exception occurred during the execution of the current web request.";
         const string NotFound = "The resource you are looking for has been removed, had its name changed, or is temporarily unavailable.";
 
         readonly HttpListener _listener = new HttpListener();
+        readonly Dictionary<string, Handbook> _handbooks;
         readonly ConcurrentDictionary<string, string> _sessions = new ConcurrentDictionary<string, string>();
 
         public HandbookPortal(string prefix)
         {
             string data = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "handbooks.json"));
-            Handbooks = JsonSerializer.Deserialize<List<Handbook>>(data).ToDictionary(h => h.Id);
+            _handbooks = JsonSerializer.Deserialize<List<Handbook>>(data).ToDictionary(h => h.Id);
             _listener.Prefixes.Add(prefix);
             _listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
         }
-
-        public Dictionary<string, Handbook> Handbooks { get; }
 
         public static void Main(string[] args)
         {
@@ -63,7 +62,7 @@ namespace SolriLia.Portal
         {
             // /handbok/{id}/...
             string[] path = request.Url.AbsolutePath.Trim('/').Split('/');
-            if (path.Length < 2 || path[0] != "handbok" || !Handbooks.TryGetValue(path[1], out var handbook))
+            if (path.Length < 2 || path[0] != "handbok" || !_handbooks.TryGetValue(path[1], out var handbook))
             {
                 Write(response, 404, "Not found", NotFound);
             }
