@@ -185,7 +185,7 @@ namespace SolriLia.Apps.ContentPages
 
 		private void TxtUrlOnTextChanged(object sender, TextChangedEventArgs args)
 		{
-			string _ = args.OldTextValue;
+			string oldText = args.OldTextValue;
 			string newText = args.NewTextValue;
 
 			int httpsStartIndex = string.IsNullOrEmpty(newText) ? 0 : newText.LastIndexOf("https://");
@@ -196,7 +196,7 @@ namespace SolriLia.Apps.ContentPages
 				newText = newText.Substring(httpsStartIndex);
 				TxtUrl.Text = UrlHandler.GetHandbookIdentifierFromUrl(newText);
 			}
-			else if (string.IsNullOrEmpty(_))
+			else if (string.IsNullOrEmpty(oldText))
 			{
 				// A paste into an empty field, or the first fill from PopulateFormWithHandbook, is
 				// reduced to the identifier. Later keystrokes are left alone so the user can keep
