@@ -34,7 +34,7 @@ namespace SolriLia.Apps.ContentPages
 			LblTitle.Text = GetTitle(pageMode);
 			LblHandbookName.Text = handbook?.Name;
 			LblHandbookName.IsVisible = !string.IsNullOrEmpty(LblHandbookName.Text);
-			LblErrorMesssage.Text = pageMode == LoginPageMode.LoginFailed ? "Ugyldig URL, brukernavn eller passord" : null;
+			LblErrorMesssage.Text = pageMode == LoginPageMode.LoginFailed ? Texts.LoginError : null;
 			LblErrorMesssage.IsVisible = !string.IsNullOrEmpty(LblErrorMesssage.Text);
 
 			PopulateFormWithHandbook(handbook);
@@ -82,13 +82,13 @@ namespace SolriLia.Apps.ContentPages
 			{
 				case LoginPageMode.LoginFirstTime:
 				case LoginPageMode.LoginFailed:
-					return "Logg inn";
+					return Texts.Login;
 
 				case LoginPageMode.CreateNewHandbook:
-					return "Legg til";
+					return Texts.Add;
 
 				case LoginPageMode.EditHandbook:
-					return "Endre instillinger";
+					return Texts.Edit;
 
 				default:
 					throw new ArgumentOutOfRangeException(nameof(pageMode), pageMode, null);
@@ -100,7 +100,7 @@ namespace SolriLia.Apps.ContentPages
 			var handbook = GetHandbookFromForm();
 			if (handbook == null)
 			{
-				LblErrorMesssage.Text = "Ugyldig URL, brukernavn eller passord";
+				LblErrorMesssage.Text = Texts.LoginError;
 				LblErrorMesssage.IsVisible = true;
 				return;
 			}
@@ -114,7 +114,7 @@ namespace SolriLia.Apps.ContentPages
 			var handbook = GetHandbookFromForm();
 			if (handbook == null)
 			{
-				LblErrorMesssage.Text = "URL, brukernavn og passord må fylles ut";
+				LblErrorMesssage.Text = Texts.LoginValidationError;
 				LblErrorMesssage.IsVisible = true;
 				return;
 			}
@@ -132,7 +132,7 @@ namespace SolriLia.Apps.ContentPages
 
 		private async void BtnDelete_OnClicked(object sender, EventArgs e)
 		{
-			var res = await DisplayAlert("Glem håndbok", "Er du sikker på at du vil fjerne håndboken fra appen?", "Ja", "Nei");
+			var res = await DisplayAlert(Texts.Delete, Texts.DeleteAreYouSure, Texts.Yes, Texts.No);
 			if (res)
 			{
 				HandbooksService.DeleteHandbook(_handbookId);
@@ -155,15 +155,14 @@ namespace SolriLia.Apps.ContentPages
 			var urlHelpTapRecognizer = new TapGestureRecognizer();
 			urlHelpTapRecognizer.Tapped += async (s, e) =>
 			{
-				await Navigation.PushPopupAsync(new HelpPage("Legg inn URL", "Lim inn hele webadressen (url) eller skriv inn bedriftskoden i feltet som du får av den som opprettet håndboken."
-						+ "\n\nBedriftskoden er den delen av url som kommer etter handbok/\n\nHvis url er\nhttps://portal.example/handbok/eksempel\nså er bedriftskoden eksempel"), true);
+				await Navigation.PushPopupAsync(new HelpPage(Texts.InsertUrl, Texts.LoginUrlHelp), true);
 			};
 			BtnUrlHelp.GestureRecognizers.Add(urlHelpTapRecognizer);
 
 			var userNameHelpTapRecognizer = new TapGestureRecognizer();
 			userNameHelpTapRecognizer.Tapped += async (s, e) =>
 			{
-				await Navigation.PushPopupAsync(new HelpPage("Brukernavn og passord", "Passord og brukernavn får du hos den som opprettet håndboken i virksomheten"), true);
+				await Navigation.PushPopupAsync(new HelpPage(Texts.UserNameAndPassword, Texts.LoginUserNamePaswordHelp), true);
 			};
 			BtnUserNamePasswordHelp.GestureRecognizers.Add(userNameHelpTapRecognizer);
 		}

@@ -134,7 +134,7 @@ namespace SolriLia.Apps.ContentPages
 
         public async Task DisplayNetworkErrorAlert(string url)
         {
-            bool tryAgain = await DisplayAlert("Nettverksfeil", "Fikk ikke kontakt med server: " + url, "Prøv igjen", "Avbryt");
+            bool tryAgain = await DisplayAlert(Texts.NetworkErrorTitle, Texts.NetworkErrorDescription + ": " + url, Texts.TryAgain, Texts.Cancel);
             if (tryAgain)
             {
                 MainWebViewer.Reload();
