@@ -81,7 +81,7 @@ namespace SolriLia.Apps.ContentPages
                 // The login state is derived from the URL just loaded; the activity overlay hides
                 // only once it reports logged in, so it stays over the page until then.
                 LoginState.SetState(new Uri(url));
-                if (LoginState.LoginStatus == Login.LoginStatus.LoggedIn)
+                if (LoginState.LoginStatus == LoginStatus.LoggedIn)
                 {
                     StkActivity.IsVisible = false;
                 }
